@@ -109,7 +109,7 @@ namespace Daphne_OCR
                                     {
                                         foreach (Cell cell in row.Elements<Cell>())
                                         {
-                                            text += cell.InnerText + " ";
+                                            text += (cell.DataType != null && cell.DataType.Value == CellValues.SharedString ? workbookPart.SharedStringTablePart.SharedStringTable.ElementAt(int.Parse(cell.InnerText)).InnerText : cell.InnerText) + " ";
                                         }
                                         text += "\n";
                                     }
