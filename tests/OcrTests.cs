@@ -12,11 +12,7 @@ namespace Daphne_OCR.Tests
         [Fact]
         public void ExtractTextFromImageFileReadsThePrintedWords()
         {
-            string path = Path.GetTempFileName() + ".png";
-            using (Bitmap bitmap = DrawWords("PAID IN FULL"))
-            {
-                bitmap.Save(path, ImageFormat.Png);
-            }
+            string path = SaveWords("PAID IN FULL", ImageFormat.Png);
 
             Assert.Equal("PAID IN FULL", CallForm1("ExtractTextFromImageFile", path));
         }
@@ -24,11 +20,7 @@ namespace Daphne_OCR.Tests
         [Fact]
         public void ExtractTextFromMultiPageTiffMarksThePageBeforeItsWords()
         {
-            string path = Path.GetTempFileName() + ".tiff";
-            using (Bitmap bitmap = DrawWords("SHIPPING ORDER"))
-            {
-                bitmap.Save(path, ImageFormat.Tiff);
-            }
+            string path = SaveWords("SHIPPING ORDER", ImageFormat.Tiff);
 
             Assert.Equal("------>> Page  1 <<--------\n\n\n\nSHIPPING ORDER", CallForm1("ExtractTextFromMultiPageTiff", path));
         }
@@ -49,16 +41,21 @@ namespace Daphne_OCR.Tests
             return (string)typeof(Form1).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { path });
         }
 
-        private static Bitmap DrawWords(string words)
+        // An image file of the given format with the words printed on white.
+        private static string SaveWords(string words, ImageFormat format)
         {
-            Bitmap bitmap = new Bitmap(900, 200);
-            using (Graphics graphics = Graphics.FromImage(bitmap))
-            using (Font font = new Font(FontFamily.GenericSansSerif, 40))
+            string path = Path.GetTempFileName() + "." + format.ToString().ToLowerInvariant();
+            using (Bitmap bitmap = new Bitmap(900, 200))
             {
-                graphics.Clear(Color.White);
-                graphics.DrawString(words, font, Brushes.Black, 40, 60);
+                using (Graphics graphics = Graphics.FromImage(bitmap))
+                using (Font font = new Font(FontFamily.GenericSansSerif, 40))
+                {
+                    graphics.Clear(Color.White);
+                    graphics.DrawString(words, font, Brushes.Black, 40, 60);
+                }
+                bitmap.Save(path, format);
             }
-            return bitmap;
+            return path;
         }
 
         // A PDF of one page for each text, set in the standard font Helvetica.
