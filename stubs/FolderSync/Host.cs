@@ -12,8 +12,6 @@ namespace FolderSync
 {
     public class Host : MarshalByRefObject
     {
-        private HttpListener listener;
-
         public static void Main(string[] args)
         {
             Start(args[0], args.Length > 1 ? args[1] : "http://localhost:8731/");
@@ -42,7 +40,7 @@ namespace FolderSync
         // Runs in ASP.NET's application domain.
         public void Listen(string prefix)
         {
-            listener = new HttpListener();
+            HttpListener listener = new HttpListener();
             listener.Prefixes.Add(prefix);
             listener.Start();
             Thread thread = new Thread(() =>
