@@ -60,7 +60,7 @@ namespace Daphne_OCR
             }
             catch (System.Exception ex)
             {
-                Console.WriteLine("Error reading the Word file: " + ex.Message);
+                throw new System.Exception("Error reading the Word file: " + ex.Message, ex);
             }
             return text;
         }
@@ -83,7 +83,7 @@ namespace Daphne_OCR
             }
             catch (System.Exception ex)
             {
-                Console.WriteLine("Error reading the Powerpoint file: " + ex.Message);
+                throw new System.Exception("Error reading the Powerpoint file: " + ex.Message, ex);
             }
             return text;
         }
@@ -99,7 +99,7 @@ namespace Daphne_OCR
                     {
                         foreach (Sheet sheet in workbookPart.Workbook.Sheets)
                         {
-                            WorksheetPart worksheetPart = (WorksheetPart)workbookPart.GetPartById(sheet.Id);
+                            WorksheetPart worksheetPart = workbookPart.GetPartById(sheet.Id) as WorksheetPart;
                             if (worksheetPart != null)
                             {
                                 SheetData sheetData = worksheetPart.Worksheet.Elements<SheetData>().FirstOrDefault();
@@ -109,7 +109,7 @@ namespace Daphne_OCR
                                     {
                                         foreach (Cell cell in row.Elements<Cell>())
                                         {
-                                            text += (cell.DataType != null && cell.DataType.Value == CellValues.SharedString ? workbookPart.SharedStringTablePart.SharedStringTable.ElementAt(int.Parse(cell.InnerText)).InnerText : cell.InnerText) + " ";
+                                            text += (cell.DataType != null && cell.DataType.Value == CellValues.SharedString ? workbookPart.SharedStringTablePart.SharedStringTable.ElementAt(int.Parse(cell.InnerText)).InnerText : (cell.CellValue != null ? cell.CellValue.InnerText : cell.InnerText)) + " ";
                                         }
                                         text += "\n";
                                     }
@@ -121,7 +121,7 @@ namespace Daphne_OCR
             }
             catch (System.Exception ex)
             {
-                Console.WriteLine("Error reading the Excel file: " + ex.Message);
+                throw new System.Exception("Error reading the Excel file: " + ex.Message, ex);
             }
             return text;
         }
@@ -150,7 +150,8 @@ namespace Daphne_OCR
                         continue;
                     }
                     attachment.SaveAsFile(attachmentPath);
-                    string attachmentContent = System.IO.File.ReadAllText(attachmentPath);
+                    // an image, PDF or other binary attachment holds NUL bytes and has no text to read
+                    string attachmentContent = System.IO.File.ReadAllBytes(attachmentPath).Contains((byte)0) ? "" : System.IO.File.ReadAllText(attachmentPath);
                     text += $"\nAttachment: {attachment.FileName}\n{attachmentContent}\n";
                     System.IO.File.Delete(attachmentPath); // Clean up temporary file
                 }
@@ -361,61 +362,69 @@ namespace Daphne_OCR
                     DataTable DataTableObj = DataSetObj.Tables[0];
                     foreach (DataRow DataRowObj in DataTableObj.Rows)
                     {
-                        int RevisionID = Convert.ToInt32(DataRowObj["ID"]);
-                        string ImageExtention = FolderSyncService.GetRevisionFileExtention(RevisionID);
+                        // a revision that fails stays in the list for a later pass; the others go on
+                        try
+                        {
+                            int RevisionID = Convert.ToInt32(DataRowObj["ID"]);
+                            string ImageExtention = FolderSyncService.GetRevisionFileExtention(RevisionID);
 
-                        using (FileStream fs = new FileStream(TempDirectory + "\\" + FileName + ImageExtention, FileMode.Create))
-                        {
-                            Byte[][] binaryData = FolderSyncService.GetRevisionFileImage(RevisionID);
-                            foreach (byte[] bytes in binaryData)
+                            using (FileStream fs = new FileStream(TempDirectory + "\\" + FileName + ImageExtention, FileMode.Create))
                             {
-                                fs.Write(bytes, 0, bytes.Length);
+                                Byte[][] binaryData = FolderSyncService.GetRevisionFileImage(RevisionID);
+                                foreach (byte[] bytes in binaryData)
+                                {
+                                    fs.Write(bytes, 0, bytes.Length);
+                                }
                             }
-                        }
-                        if (ImageExtention.ToUpper() == ".TIFF")
-                        {
-                            textBoxOCR.Text = ExtractTextFromMultiPageTiff(TempDirectory + "\\" + FileName + ImageExtention);
-                        }
-                        else if (ImageExtention.ToUpper() == ".PDF")
-                        {
-                            textBoxOCR.Text = ExtractTextFromMultiPagePdf(TempDirectory + "\\" + FileName + ImageExtention);
-                        }
-                        else if (ImageExtention.ToUpper() == ".DOCX")
-                        {
-                            textBoxOCR.Text = ReadTextFromDocx(TempDirectory + "\\" + FileName + ImageExtention);
-                        }
-                        else if (ImageExtention.ToUpper() == ".XLSX")
-                        {
-                            textBoxOCR.Text = ReadTextFromXlsx(TempDirectory + "\\" + FileName + ImageExtention);
-                        }
-                        else if (ImageExtention.ToUpper() == ".PPTX")
-                        {
-                            textBoxOCR.Text = ReadTextFromPptx(TempDirectory + "\\" + FileName + ImageExtention);
-                        }
-                        else if (ImageExtention.ToUpper() == ".MSG")
-                        {
-                            if (IsOutlookInstalled())
+                            if (ImageExtention.ToUpper() == ".TIFF" || ImageExtention.ToUpper() == ".TIF")
                             {
-                                textBoxOCR.Text = ReadTextFromOutlookMsg(TempDirectory + "\\" + FileName + ImageExtention);
+                                textBoxOCR.Text = ExtractTextFromMultiPageTiff(TempDirectory + "\\" + FileName + ImageExtention);
+                            }
+                            else if (ImageExtention.ToUpper() == ".PDF")
+                            {
+                                textBoxOCR.Text = ExtractTextFromMultiPagePdf(TempDirectory + "\\" + FileName + ImageExtention);
+                            }
+                            else if (ImageExtention.ToUpper() == ".DOCX")
+                            {
+                                textBoxOCR.Text = ReadTextFromDocx(TempDirectory + "\\" + FileName + ImageExtention);
+                            }
+                            else if (ImageExtention.ToUpper() == ".XLSX")
+                            {
+                                textBoxOCR.Text = ReadTextFromXlsx(TempDirectory + "\\" + FileName + ImageExtention);
+                            }
+                            else if (ImageExtention.ToUpper() == ".PPTX")
+                            {
+                                textBoxOCR.Text = ReadTextFromPptx(TempDirectory + "\\" + FileName + ImageExtention);
+                            }
+                            else if (ImageExtention.ToUpper() == ".MSG")
+                            {
+                                if (IsOutlookInstalled())
+                                {
+                                    textBoxOCR.Text = ReadTextFromOutlookMsg(TempDirectory + "\\" + FileName + ImageExtention);
+                                }
+                                else
+                                {
+                                    textBoxOCR.Text = "Outlook is not installed on this system. Install MS Outlook to extract text for msg extension.";
+                                }
                             }
                             else
                             {
-                                textBoxOCR.Text = "Outlook is not installed on this system. Install MS Outlook to extract text for msg extension.";
+                                textBoxOCR.Text = ExtractTextFromImageFile(TempDirectory + "\\" + FileName + ImageExtention);
                             }
+
+                            await Task.Delay(5 * 1000);
+
+                            int ID = FolderSyncService.UpdateOCRResult(RevisionID, textBoxOCR.Text);
                         }
-                        else
+                        catch (System.Exception exception)
                         {
-                            textBoxOCR.Text = ExtractTextFromImageFile(TempDirectory + "\\" + FileName + ImageExtention);
+                            textBoxOCR.Text = "Error : " + exception.Message;
                         }
-
-                        await Task.Delay(5 * 1000);
-
-                        int ID = FolderSyncService.UpdateOCRResult(RevisionID, textBoxOCR.Text);
                     }
                 }
                 catch (System.Exception exception)
                 {
-                    Console.WriteLine("Error : " + exception.Message);
+                    textBoxOCR.Text = "Error : " + exception.Message;
                 }
                 await Task.Delay(5 * 1000);
                 textBoxOCR.Text = "";

@@ -29,16 +29,16 @@ namespace Daphne_OCR.Tests
         }
 
         [Fact]
-        public void ReadTextFromDocxGivesEmptyTextForAFileThatIsNoPackage()
+        public void ReadTextFromDocxThrowsForAFileThatIsNoPackage()
         {
             string path = Path.GetTempFileName() + ".docx";
             File.WriteAllText(path, "not a zip package");
 
-            Assert.Equal("", Form1.ReadTextFromDocx(path));
+            Assert.StartsWith("Error reading the Word file: ", Assert.Throws<System.Exception>(() => Form1.ReadTextFromDocx(path)).Message);
         }
 
         [Fact]
-        public void ReadTextFromXlsxGivesSharedStringsAndNumbersRowByRow()
+        public void ReadTextFromXlsxGivesSharedStringsNumbersAndFormulaValuesRowByRow()
         {
             string path = Path.GetTempFileName() + ".xlsx";
             using (SpreadsheetDocument doc = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook))
@@ -49,11 +49,12 @@ namespace Daphne_OCR.Tests
                 WorksheetPart worksheetPart = workbookPart.AddNewPart<WorksheetPart>();
                 worksheetPart.Worksheet = new Worksheet(new SheetData(
                     new Row(SharedCell(0), SharedCell(1)),
-                    new Row(SharedCell(2), new Cell(new CellValue("42")) { DataType = CellValues.Number })));
+                    new Row(SharedCell(2), new Cell(new CellValue("42")) { DataType = CellValues.Number }),
+                    new Row(new Cell(new CellFormula("B2+1"), new CellValue("43")) { DataType = CellValues.Number })));
                 workbookPart.Workbook = new Workbook(new Sheets(new Sheet { Id = workbookPart.GetIdOfPart(worksheetPart), SheetId = 1, Name = "Sheet1" }));
             }
 
-            Assert.Equal("Name Amount \nAlice 42 \n", Form1.ReadTextFromXlsx(path));
+            Assert.Equal("Name Amount \nAlice 42 \n43 \n", Form1.ReadTextFromXlsx(path));
         }
 
         private static Cell SharedCell(int index)

@@ -1,6 +1,8 @@
 using System;
 using System.Data;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using DocumentFormat.OpenXml.Packaging;
@@ -12,7 +14,7 @@ namespace Daphne_OCR.Tests
     public class LoopTests
     {
         [Fact]
-        public void StartOcrProcessingStoresEachRevisionsTextAndEmptiesTheList()
+        public void StartOcrProcessingStoresEachRevisionsTextAndLeavesOnlyTheFailingOne()
         {
             string folder = Path.Combine(Path.GetTempPath(), "foldersync-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -21,6 +23,9 @@ namespace Daphne_OCR.Tests
                 doc.AddMainDocumentPart().Document = new Document(new Body(new Paragraph(new Run(new Text("Invoice for March")))));
             }
             File.WriteAllBytes(Path.Combine(folder, "8.msg"), new byte[] { 1, 2, 3 });
+            // a revision that fails comes first; a TIFF stored as .tif goes the multi-page way
+            File.WriteAllBytes(Path.Combine(folder, "5.tiff"), new byte[] { 1, 2, 3 });
+            File.Copy(OcrTests.SaveWords("ARCHIVE COPY", ImageFormat.Tiff), Path.Combine(folder, "6.tif"));
             FolderSync.Host.Start(folder, "http://localhost:8731/");
             // Mono's settings provider reads the test host's config, not this assembly's
             Properties.Settings.Default["Daphne_OCR_com_rennenor_app_FolderSync"] = "http://localhost:8731/FolderSync.asmx";
@@ -46,11 +51,12 @@ namespace Daphne_OCR.Tests
             ui.Start();
             ui.Join();
 
+            Assert.Equal("------>> Page  1 <<--------\n\n\n\nARCHIVE COPY", File.ReadAllText(Path.Combine(folder, "6.ocr.txt")));
             Assert.Equal("Invoice for March", File.ReadAllText(Path.Combine(folder, "7.ocr.txt")));
             // nothing registers Outlook.Application in Mono's registry here
             Assert.StartsWith("Outlook is not installed on this system.", File.ReadAllText(Path.Combine(folder, "8.ocr.txt")));
             DataSet left = new com.rennenor.app.FolderSync().RevisionIDListForOCR();
-            Assert.Empty(left.Tables[0].Rows);
+            Assert.Equal(5, Assert.Single(left.Tables[0].Rows.Cast<DataRow>())["ID"]);
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Daphne_OCR.Tests
         }
 
         // An image file of the given format with the words printed on white.
-        private static string SaveWords(string words, ImageFormat format)
+        internal static string SaveWords(string words, ImageFormat format)
         {
             string path = Path.GetTempFileName() + "." + format.ToString().ToLowerInvariant();
             using (Bitmap bitmap = new Bitmap(900, 200))
