@@ -32,7 +32,7 @@ namespace Daphne_OCR
             this.textBoxOCR.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
             this.textBoxOCR.Size = new System.Drawing.Size(467, 182);
             this.textBoxOCR.TabIndex = 0;
-            this.textBoxOCR.TextChanged += new System.EventHandler(this.textBox1_TextChanged);
+            this.textBoxOCR.TextChanged += new System.EventHandler(this.textBoxOCR_TextChanged);
             // 
             // buttonStart
             // 
@@ -42,7 +42,7 @@ namespace Daphne_OCR
             this.buttonStart.TabIndex = 1;
             this.buttonStart.Text = "Start OCR Processing";
             this.buttonStart.UseVisualStyleBackColor = true;
-            this.buttonStart.Click += new System.EventHandler(this.button1_Click);
+            this.buttonStart.Click += new System.EventHandler(this.buttonStart_Click);
             // 
             // Form1
             // 

@@ -34,7 +34,7 @@ namespace Daphne_OCR
 
         }
 
-        private void textBox1_TextChanged(object sender, EventArgs e)
+        private void textBoxOCR_TextChanged(object sender, EventArgs e)
         {
 
         }
@@ -345,7 +345,7 @@ namespace Daphne_OCR
             }
             return textValue;
         }
-        private async void button1_Click(object sender, EventArgs e)
+        private async void buttonStart_Click(object sender, EventArgs e)
         {
             Environment.SetEnvironmentVariable("GOOGLE_APPLICATION_CREDENTIALS", "key.json");
             buttonStart.Enabled = false;
