@@ -135,8 +135,7 @@ namespace Daphne_OCR
         {
             string text = "";
             Microsoft.Office.Interop.Outlook.Application outlookApp = new Microsoft.Office.Interop.Outlook.Application();
-            MailItem mailItem;
-            mailItem = (MailItem)outlookApp.Session.OpenSharedItem(filePath);
+            MailItem mailItem = (MailItem)outlookApp.Session.OpenSharedItem(filePath);
             text = mailItem.Body;
 
             foreach (Microsoft.Office.Interop.Outlook.Attachment attachment in mailItem.Attachments)
@@ -414,7 +413,7 @@ namespace Daphne_OCR
 
                             await Task.Delay(5 * 1000);
 
-                            int ID = FolderSyncService.UpdateOCRResult(RevisionID, textBoxOCR.Text);
+                            FolderSyncService.UpdateOCRResult(RevisionID, textBoxOCR.Text);
                         }
                         catch (System.Exception exception)
                         {
